@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using EveNavD.Core;
 using EveNavD.Overview;
@@ -121,6 +122,17 @@ namespace EveNavD.Tests
                 else if (!line.StartsWith("#") && line.Contains(" = ")) saved[section + "." + line.Substring(0, line.IndexOf(" = "))] = line.Substring(line.IndexOf(" = ") + 3);
             }
             return saved;
+        }
+
+        public static List<string> Texts(List<Drawn> drawn) => drawn.Where(d => d.Kind == "Label").Select(d => d.Text).ToList();
+
+        public static Drawn Find(List<Drawn> drawn, string text) => drawn.First(d => d.Kind == "Label" && d.Text == text);
+
+        /// The rows' name labels: those below the name header and in line with it.
+        public static string[] Names(List<Drawn> drawn, string header = "Name")
+        {
+            var head = Find(drawn, header);
+            return drawn.Where(d => d.Kind == "Label" && d.Rect.x == head.Rect.x && d.Rect.y > head.Rect.y).Select(d => d.Text).ToArray();
         }
 
         public static string Capture(Action action)

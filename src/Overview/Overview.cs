@@ -194,8 +194,8 @@ namespace EveNavD.Overview
 
         /// <summary>
         /// Ends any drag that is in progress and persists its current result. A title drag saves
-        /// the last laid-out position, a grip resize saves `_resizeW`/`_resizeH`, and a column drag
-        /// saves its column width.
+        /// the last laid-out position, a grip resize saves `_resizeW`/`_resizeH`, an edge resize
+        /// saves its live rectangle, and a column drag saves its column width.
         /// </summary>
         private static void ResetInteraction()
         {
@@ -210,6 +210,14 @@ namespace EveNavD.Overview
                 BaseCfg.OverviewWidth.Value = _resizeW;
                 BaseCfg.OverviewHeight.Value = _resizeH;
                 _resizing = false;
+            }
+            if (_edgeResize != 0)
+            {
+                BaseCfg.OverviewX.Value = _liveRect.x;
+                BaseCfg.OverviewTop.Value = _liveRect.y;
+                BaseCfg.OverviewWidth.Value = _liveRect.width;
+                BaseCfg.OverviewHeight.Value = _liveRect.height;
+                _edgeResize = 0;
             }
             if (_colDrag >= 0)
             {
@@ -448,7 +456,7 @@ namespace EveNavD.Overview
 
             if (_rowRects.Length < _rows.Count) _rowRects = new Rect[Mathf.Max(_rows.Count, 8)];
             for (int s = 0; s < _rows.Count; s++)
-                _rowRects[s] = new Rect(x + 1f, _rowsRect.y + s * RowH, w - 2f, RowH);
+                _rowRects[s] = new Rect(x + 1f, _rowsRect.y + (s - _scrollRow) * RowH, w - 2f, RowH);
 
             _layoutValid = true;
         }
