@@ -58,6 +58,10 @@ namespace EveNavD.Tests
             if (load) Load();
         }
 
+        /// Numbers are formatted as in an invariant-culture game.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void InvariantCulture() { CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture; }
+
         private const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 
         public string ConfigPath => Path.Combine(Dir, "BepInEx", "config", OverviewPlugin.Guid + ".cfg");
