@@ -108,12 +108,12 @@ namespace UnityEngine
         public static int FloorToInt(float f) => (int)Math.Floor(f);
     }
 
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
-    public enum TextureFormat { RGBA32 = 4 }
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum HideFlags { None, HideAndDontSave }
+    public enum TextureFormat { RGBA32 }
+    public enum CursorMode { Auto }
     public enum FontStyle { Normal, Bold }
-    public enum TextClipping { Overflow, Clip }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextClipping { Overflow }
+    public enum TextAnchor { MiddleLeft, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum EventType { Layout, Repaint }
 
     public class MonoBehaviour { }
@@ -296,7 +296,6 @@ namespace UnityEngine
         {
             Vector3 d = p - transform.position;
             float f = Screen.height * 0.5f / (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            if (d.z == 0f) return new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
             return new Vector3(Screen.width * 0.5f + d.x / d.z * f, Screen.height * 0.5f + d.y / d.z * f, d.z);
         }
     }
