@@ -142,6 +142,15 @@ namespace EveNavD.Tests
             OverviewApi.ForeignPanels = new Func<Rect>[] { () => foreign };
             host.Drag(60, 310, 630 + 56, 495 - p.height + 10);
             Assert.Equal(new Rect(600, 500 - 2 - p.height, p.width, p.height), OverviewApi.PanelRect);
+
+            // Dropped with the left edge 100 past the screen's left edge: it stays at the margin.
+            host.Drag(650, 324 + 10, -50, 310);
+            host.Frame();
+            Assert.Equal(4, OverviewApi.PanelRect.x);
+            host.Unload();
+            host.Load();
+            host.Frame();
+            Assert.Equal(4, OverviewApi.PanelRect.x);
         }
 
         [Fact]

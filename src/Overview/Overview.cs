@@ -621,14 +621,15 @@ namespace EveNavD.Overview
 
             // While the title is dragged, the panel is placed at the mouse minus the grab offset
             // and snapped with alignment. Position is written to config on every frame, not just
-            // on release.
+            // on release. A drop past the left screen edge saves the left margin, as a negative x
+            // would dock the panel right.
             if (_dragging && Input.GetMouseButton(0))
             {
                 _liveRect = new Rect(m.x - _dragGrab.x, m.y - _dragGrab.y, _liveRect.width, _liveRect.height);
                 float sw = Screen.width / scale;
                 float sh = Screen.height / scale;
                 _liveRect = Ui.SnapRect(_liveRect, sw, sh, OverviewApi.ForeignRects(), SnapDist, SnapMargin, SnapGap, AlignDist);
-                BaseCfg.OverviewX.Value = _liveRect.x;
+                BaseCfg.OverviewX.Value = Mathf.Max(4f, _liveRect.x);
                 BaseCfg.OverviewTop.Value = _liveRect.y;
             }
             else if (_dragging) _dragging = false;
