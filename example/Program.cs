@@ -50,16 +50,16 @@ public static class Program
     {
         // A G main-sequence local star with three planets, one of them a moon, and a second star
         // four light years off. Astro ids index the galaxy astro table.
-        var sun = new StarData { id = 1, index = 0, displayName = "Aurelia", typeString = "G-type star", type = EStarType.MainSeqStar, spectr = ESpectrType.G, luminosity = 1.049f, viewRadius = 1600f };
-        var far = new StarData { id = 2, index = 1, displayName = "Vesper", typeString = "Red giant", type = EStarType.GiantStar, spectr = ESpectrType.M, luminosity = 3.2f, viewRadius = 4000f, uPosition = new VectorLF3(9.6e6, 0, 0) };
+        var sun = new StarData { id = 1, astroId = 100, index = 0, displayName = "Aurelia", typeString = "G-type star", type = EStarType.MainSeqStar, spectr = ESpectrType.G, luminosity = 1.049f, viewRadius = 1600f };
+        var far = new StarData { id = 2, astroId = 200, index = 1, displayName = "Vesper", typeString = "Red giant", type = EStarType.GiantStar, spectr = ESpectrType.M, luminosity = 3.2f, viewRadius = 4000f, uPosition = new VectorLF3(9.6e6, 0, 0) };
         var ocean = new PlanetData { id = 101, displayName = "Aurelia I", typeString = "Ocean world", star = sun, realRadius = 200f };
         var giant = new PlanetData { id = 102, displayName = "Aurelia II", typeString = "Gas giant", star = sun, realRadius = 800f };
         var moon = new PlanetData { id = 103, displayName = "Aurelia II-a", typeString = "Barren rock", star = sun, orbitAroundPlanet = giant, realRadius = 80f };
         sun.planets = new[] { ocean, giant, moon };
 
-        var astros = new AstroData[200];
-        astros[1] = Astro(1, 1600f, new VectorLF3(0, 0, 0));
-        astros[2] = Astro(2, 4000f, far.uPosition);
+        var astros = new AstroData[400];
+        astros[100] = Astro(100, 1600f, new VectorLF3(0, 0, 0));
+        astros[200] = Astro(200, 4000f, far.uPosition);
         astros[101] = Astro(101, 200f, new VectorLF3(80000, 0, 0));
         astros[102] = Astro(102, 800f, new VectorLF3(-200000, 0, 0));
         astros[103] = Astro(103, 80f, new VectorLF3(-200000, 0, 6000));

@@ -56,6 +56,8 @@ public enum ESpectrType { M, K, G, F, A, B, O, X }
 public class StarData
 {
     public int id;
+    /// The star's own entry in the galaxy astro table.
+    public int astroId;
     public int index;
     public string displayName;
     public string typeString;

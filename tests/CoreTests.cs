@@ -195,7 +195,7 @@ namespace EveNavD.Tests
             host.Sun.displayName = null;
             host.Sun.typeString = "";
             var star = NavTarget.FromStar(host.Sun);
-            Assert.Equal(("Star 1", "-", 1600.0, true), (star.name, star.typeText, star.radius, star.valid));
+            Assert.Equal((100, "Star 1", "-", 1600.0, true), (star.astroId, star.name, star.typeText, star.radius, star.valid));
 
             var hive = GameMain.data.spaceSector.dfHives[0];
             hive.displayName = "  ";

@@ -80,11 +80,16 @@ namespace EveNavD.Tests
             drawn = host.Frame();
             Assert.Equal("6", Host.Texts(drawn)[1]);
             Assert.Equal(new[] { "Aurelia I", "Aurelia II", "Aurelia II-a", "Hive Alpha" }, Host.Names(drawn));
+            // A hive that empties leaves the list, and comes back when it is active again.
+            tail.nextSibling.isEmpty = true;
+            Assert.Equal("5", Host.Texts(host.Frame())[1]);
+            tail.nextSibling.isEmpty = false;
+            Assert.Equal("6", Host.Texts(host.Frame())[1]);
 
             var astros = GameMain.data.galaxy.astrosData;
-            astros[3] = astros[1];
-            astros[3].id = 3;
-            GameMain.data.localStar = new StarData { id = 3, index = 0, displayName = "Nova", planets = host.Sun.planets.Concat(host.Sun.planets).ToArray() };
+            astros[300] = astros[100];
+            astros[300].id = 300;
+            GameMain.data.localStar = new StarData { id = 3, astroId = 300, index = 0, displayName = "Nova", planets = host.Sun.planets.Concat(host.Sun.planets).ToArray() };
             drawn = host.Frame();
             Assert.Equal("7", Host.Texts(drawn)[1]);
             Assert.Equal("Nova", Host.Names(drawn)[0]);
@@ -317,7 +322,7 @@ namespace EveNavD.Tests
             BaseCfg.UiScale.Value = 1.5f;
             drawn = host.Frame();
             Assert.Equal(new Rect(450, 300, 630, 306), drawn.First(d => d.Kind == "Texture").Rect);
-            Assert.Equal((1.5f, 27), (Ui.PxScale, Ui.StyleTitle.fontSize));
+            Assert.Equal((1.5f, 27, 22, 22), (Ui.PxScale, Ui.StyleTitle.fontSize, Ui.StyleLabelDim.fontSize, Ui.StyleLabelRed.fontSize));
             BaseCfg.UiScale.Value = 1f;
             UIRoot.instance.overlayCanvas.scaleFactor = 2f;
             host.Frame();

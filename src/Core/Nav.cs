@@ -44,7 +44,7 @@ namespace EveNavD.Core
         {
             var t = new NavTarget
             {
-                astroId = s.id,
+                astroId = s.astroId,
                 kind = NavTargetKind.Star,
                 name = SafeName(s.displayName, "Star " + s.id),
                 typeText = SafeType(s.typeString),

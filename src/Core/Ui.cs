@@ -110,6 +110,8 @@ namespace EveNavD.Core
             _label.fontSize = Mathf.Max(7, Mathf.RoundToInt(BaseLabel * scale));
             _labelRight.fontSize = Mathf.Max(7, Mathf.RoundToInt(BaseLabel * scale));
             _labelActive.fontSize = Mathf.Max(7, Mathf.RoundToInt(BaseLabel * scale));
+            _labelDim.fontSize = Mathf.Max(7, Mathf.RoundToInt(BaseLabel * scale));
+            _labelRed.fontSize = Mathf.Max(7, Mathf.RoundToInt(BaseLabel * scale));
             _item.fontSize = Mathf.Max(7, Mathf.RoundToInt(BaseItem * scale));
             _itemHover.fontSize = Mathf.Max(7, Mathf.RoundToInt(BaseItem * scale));
             _itemDisabled.fontSize = Mathf.Max(7, Mathf.RoundToInt(BaseItem * scale));
@@ -268,11 +270,24 @@ namespace EveNavD.Core
         }
 
         /// <summary>
-        /// 对角光标素材：横向箭头经两次 90° 旋转。
+        /// 对角光标素材：横向箭头绕中心旋转 45°（左上—右下）。
         /// </summary>
         private static Texture2D BuildResizeCursorDiagonal()
         {
-            return RotateTexture(RotateTexture(BuildResizeCursor()));
+            Texture2D t = BuildResizeCursor();
+            Color[] srcPx = t.GetPixels();
+            Color[] px = new Color[srcPx.Length];
+            // Each pixel reads the horizontal arrow an eighth of a turn back round the centre
+            // (15.5, 15.5); a point that falls outside the source stays transparent.
+            for (int i = 0; i < px.Length; i++)
+            {
+                float dx = i % 32 - 15.5f, dy = i / 32 - 15.5f;
+                int sx = Mathf.RoundToInt(15.5f + (dx - dy) * 0.7071f), sy = Mathf.RoundToInt(15.5f + (dx + dy) * 0.7071f);
+                px[i] = sx >= 0 && sx < 32 && sy >= 0 && sy < 32 ? srcPx[sy * 32 + sx] : srcPx[0];
+            }
+            t.SetPixels(px);
+            t.Apply();
+            return t;
         }
 
         /// <summary>

@@ -321,9 +321,10 @@ namespace EveNavD.Overview
 
         /// <summary>
         /// Folds the astro id of every hive in the star's chain into a 17/31 rolling hash, in list
-        /// order. For example, no hives gives 17 and a single hive with id 5 gives 17·31+5 = 532.
-        /// The filters are looser than those in `BuildRowsIfNeeded`, so any chain change forces a
-        /// rebuild. Overflow wraps silently under default unchecked arithmetic.
+        /// order, negated for a hive that `BuildRowsIfNeeded` would skip as empty, a preview or
+        /// without structure or unit. For example, no hives gives 17 and a single active hive with
+        /// id 5 gives 17·31+5 = 532, so any chain or state change forces a rebuild. Overflow wraps
+        /// silently under default unchecked arithmetic.
         /// </summary>
         private static long HiveSignature(StarData star, SpaceSector sec)
         {
@@ -335,7 +336,7 @@ namespace EveNavD.Overview
             for (var h = sec.dfHives[star.index]; h != null; h = h.nextSibling)
             {
                 if (h.starData != star) continue;
-                sig = sig * 31 + h.hiveAstroId;
+                sig = sig * 31 + (h.isEmpty || h.isPreview || !h.hasAnyStructureOrUnit ? -h.hiveAstroId : h.hiveAstroId);
             }
             return sig;
         }
