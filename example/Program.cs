@@ -27,7 +27,6 @@ public static class Program
 
         // One frame: Update, then OnGUI for a Layout and a Repaint event.
         Time.frameCount = 1;
-        Time.unscaledDeltaTime = 1f / 60f;
         Call(plugin, "Update");
         Event.current = new Event { type = EventType.Layout };
         Call(plugin, "OnGUI");

@@ -308,7 +308,6 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float unscaledDeltaTime;
         public static int frameCount;
     }
 

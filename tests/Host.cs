@@ -86,7 +86,6 @@ namespace EveNavD.Tests
         public List<Drawn> Frame(float x = 0f, float y = 0f, bool left = false, bool right = false, float wheel = 0f)
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = 1f / 60f;
             Input.mousePosition = new Vector3(x, Screen.height - y, 0f);
             Input.SetMouseButton(0, left);
             Input.SetMouseButton(1, right);

@@ -6,8 +6,6 @@
  * Refresh call. Hook calls are wrapped, so a failing handler yields a neutral value or a log
  * entry.
  */
-using UnityEngine;
-
 namespace EveNavD.Core
 {
     public sealed class NavTarget

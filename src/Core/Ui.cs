@@ -8,7 +8,6 @@
  * panel rectangles to viewport margins and neighbouring panels.
  */
 using System;
-using HarmonyLib;
 using UnityEngine;
 
 namespace EveNavD.Core
@@ -47,7 +46,6 @@ namespace EveNavD.Core
         private static Texture2D _resizeCursorV;
         private static Texture2D _resizeCursorD;
         private static Texture2D _resizeCursor;
-        private static bool _cursorOn;
 
         /// <summary>
         /// Holds the factor from the last PrepareDraw call, or 1 before any call.
@@ -202,10 +200,10 @@ namespace EveNavD.Core
             // For example, a 64×64 sub-sprite at (128, 0) in a 256×256 atlas gives the UV rect
             // (0.5, 0, 0.25, 0.25).
             Rect uvRect = new Rect(
-                sr.x / (float)tex.width,
-                sr.y / (float)tex.height,
-                sr.width / (float)tex.width,
-                sr.height / (float)tex.height);
+                sr.x / tex.width,
+                sr.y / tex.height,
+                sr.width / tex.width,
+                sr.height / tex.height);
             Color old = GUI.color;
             GUI.color = tint;
             try

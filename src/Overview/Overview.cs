@@ -11,9 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using BepInEx;
 using EveNavD.Core;
-using HarmonyLib;
 using UnityEngine;
 
 namespace EveNavD.Overview
@@ -70,7 +68,6 @@ namespace EveNavD.Overview
         /// </summary>
         private static UnityEngine.Rect _liveRect;
         private static Vector2 _edgeMouse;
-        private static float _rebuildTimer;
         /// <summary>
         /// Last result of `HiveSignature`, compared each frame to detect hives appearing or
         /// disappearing without a system change.
@@ -161,7 +158,6 @@ namespace EveNavD.Overview
                 return;
             }
 
-            _rebuildTimer -= Time.unscaledDeltaTime;
             BuildRowsIfNeeded(p);
 
             if (_rows.Count == 0)
@@ -284,7 +280,6 @@ namespace EveNavD.Overview
             _hiveSig = sig;
             _nearestFallback = star != null && GameMain.localStar == null;
             _systemId = id;
-            _rebuildTimer = 0.5f;
             _rows.Clear();
             // Scroll resets only on a system change, so hive arrivals in the same system keep the
             // user's scroll position.
