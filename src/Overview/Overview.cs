@@ -61,12 +61,12 @@ namespace EveNavD.Overview
         private static int _edgeResize;
         private static int _edgeHover;
         private static bool _scrollDrag;
-        private static UnityEngine.Rect _edgeStart;
+        private static Rect _edgeStart;
         /// <summary>
         /// Working rectangle during a move, grip resize or edge resize. While any of these is
         /// active, `Layout` uses it in place of the saved config values.
         /// </summary>
-        private static UnityEngine.Rect _liveRect;
+        private static Rect _liveRect;
         private static Vector2 _edgeMouse;
         /// <summary>
         /// Last result of `HiveSignature`, compared each frame to detect hives appearing or
@@ -86,7 +86,7 @@ namespace EveNavD.Overview
         /// `_divX0` and `_divX1` are the screen x of the name/type and type/distance column
         /// dividers. They match `_typeX` and `_distX`, and both drawing and hit-testing read them.
         /// </summary>
-        private static float _nameX, _typeX, _distX, _divX0, _divX1, _distW = 96f;
+        private static float _nameX, _typeX, _distX, _divX0, _divX1, _distW = DistW;
         /// <summary>
         /// -1 means no divider. 0 is the name/type divider and 1 is the type/distance divider.
         /// </summary>
@@ -390,7 +390,7 @@ namespace EveNavD.Overview
             // A width of 0 or less in config means "not set yet" and falls back to 380. The result
             // is kept between 312 and the screen width minus 24.
             float w = BaseCfg.OverviewWidth.Value > 0 ? BaseCfg.OverviewWidth.Value : DefaultWidth;
-            w = Mathf.Clamp(w, MinWidth, Mathf.Max(MinWidth, sw - RowH));
+            w = Mathf.Clamp(w, MinWidth, Mathf.Max(MinWidth, sw - 24f));
 
             float maxH = TitleH + HeaderH + _rows.Count * RowH + 8f;
             // With no saved height, the panel is sized to fit every row, at least 150 and at most
@@ -712,15 +712,14 @@ namespace EveNavD.Overview
         /// </summary>
         private static int HitEdge(Vector2 m)
         {
-            const float pick = EdgePick;
-            bool inX = m.x >= _panel.x - pick && m.x <= _panel.xMax + pick;
-            bool inY = m.y >= _panel.y - pick && m.y <= _panel.yMax + pick;
+            bool inX = m.x >= _panel.x - EdgePick && m.x <= _panel.xMax + EdgePick;
+            bool inY = m.y >= _panel.y - EdgePick && m.y <= _panel.yMax + EdgePick;
             if (!inX || !inY) return 0;
             int edge = 0;
-            if (Mathf.Abs(m.x - _panel.x) <= pick) edge |= EdgeLeft;
-            else if (Mathf.Abs(m.x - _panel.xMax) <= pick) edge |= EdgeRight;
-            if (Mathf.Abs(m.y - _panel.y) <= pick) edge |= EdgeTop;
-            else if (Mathf.Abs(m.y - _panel.yMax) <= pick) edge |= EdgeBottom;
+            if (Mathf.Abs(m.x - _panel.x) <= EdgePick) edge |= EdgeLeft;
+            else if (Mathf.Abs(m.x - _panel.xMax) <= EdgePick) edge |= EdgeRight;
+            if (Mathf.Abs(m.y - _panel.y) <= EdgePick) edge |= EdgeTop;
+            else if (Mathf.Abs(m.y - _panel.yMax) <= EdgePick) edge |= EdgeBottom;
             return edge;
         }
 
@@ -756,9 +755,9 @@ namespace EveNavD.Overview
             Ui.Fill(new Rect(title.x, title.y, title.width, 1f), new Color(0.60f, 0.86f, 1f, 0.55f));
             string heading = L10n.T("总览", "OVERVIEW");
             if (_nearestFallback) heading += L10n.T("（最近星系）", " (nearest)");
-            Ui.Lbl(new Rect(panel.x + Pad, panel.y + 3f, panel.width - Pad * 2 - MinTypeW, 22f), heading, Ui.StyleTitle);
+            Ui.Lbl(new Rect(panel.x + Pad, panel.y + 3f, panel.width - Pad * 2 - 70f, 22f), heading, Ui.StyleTitle);
             // The right end of the title bar shows the total row count, not just the visible rows.
-            Ui.Lbl(new Rect(panel.x + panel.width - MinTypeW, panel.y + 4f, 62f, 20f), _rows.Count.ToString(), Ui.StyleLabelRight);
+            Ui.Lbl(new Rect(panel.x + panel.width - 70f, panel.y + 4f, 62f, 20f), _rows.Count.ToString(), Ui.StyleLabelRight);
 
             var header = _headerRect;
             Ui.Fill(header, new Color(0.050f, 0.100f, 0.140f, 0.92f));
@@ -785,10 +784,10 @@ namespace EveNavD.Overview
                 GUIStyle st = (isSelected || isHover) ? Ui.StyleLabelActive : Ui.StyleLabel;
                 // hives use the game's sprite icon when available; everything else draws its glyph
                 DrawRowGlyph(rr, row);
-                float callPlusType = Mathf.Max(10f, _divX0 - _nameX - 6f);
-                float typePlusDist = Mathf.Max(10f, _divX1 - _typeX - 6f);
-                Ui.Lbl(new Rect(_nameX, rr.y + 1f, callPlusType, 22f), FitName(row.name, callPlusType), st);
-                Ui.Lbl(new Rect(_typeX, rr.y + 1f, typePlusDist, 22f), Fit(row.type, typePlusDist), Ui.StyleLabelDim);
+                float nameColW = Mathf.Max(10f, _divX0 - _nameX - 6f);
+                float typeColW = Mathf.Max(10f, _divX1 - _typeX - 6f);
+                Ui.Lbl(new Rect(_nameX, rr.y + 1f, nameColW, 22f), FitName(row.name, nameColW), st);
+                Ui.Lbl(new Rect(_typeX, rr.y + 1f, typeColW, 22f), Fit(row.type, typeColW), Ui.StyleLabelDim);
                 Ui.Lbl(new Rect(_distX, rr.y + 1f, _distW, 22f), row.distanceText, Ui.StyleLabelRight);
                 Ui.Fill(new Rect(rr.x, rr.yMax - 1f, rr.width, 1f), new Color(1f, 1f, 1f, 0.05f));
             }
@@ -837,14 +836,14 @@ namespace EveNavD.Overview
             // a time from the end of the text before the suffix, and the first candidate that fits
             // wins. If nothing fits, only the ellipsis and suffix remain.
             if (string.IsNullOrEmpty(text)) return "";
-            if (Ui.EstimateTextWidth(text, GripSize) <= width) return text;
+            if (Ui.EstimateTextWidth(text, 14f) <= width) return text;
             string tail = "";
             var m = Regex.Match(text, "([IVXLC]+号星)$");
             if (m.Success) tail = m.Groups[1].Value;
             for (int n = text.Length - 1; n > 0; n--)
             {
                 string cand = text.Substring(0, n).TrimEnd() + "…" + tail;
-                if (Ui.EstimateTextWidth(cand, GripSize) <= width) return cand;
+                if (Ui.EstimateTextWidth(cand, 14f) <= width) return cand;
             }
             return "…" + tail;
         }
@@ -855,11 +854,11 @@ namespace EveNavD.Overview
             // Columns of 8 units or less show nothing. Unlike `FitName`, no suffix is kept and
             // trailing spaces are not trimmed.
             if (width <= 8f) return "";
-            if (Ui.EstimateTextWidth(text, GripSize) <= width) return text;
+            if (Ui.EstimateTextWidth(text, 14f) <= width) return text;
             for (int n = text.Length - 1; n > 0; n--)
             {
                 string c = text.Substring(0, n) + "…";
-                if (Ui.EstimateTextWidth(c, GripSize) <= width) return c;
+                if (Ui.EstimateTextWidth(c, 14f) <= width) return c;
             }
             return "…";
         }
@@ -871,7 +870,7 @@ namespace EveNavD.Overview
         /// </summary>
         private static void DrawRowGlyph(Rect rr, Row row)
         {
-            var slot = new Rect(rr.x + Pad * 0.5f, rr.y + 5f, GripSize, GripSize);
+            var slot = new Rect(rr.x + Pad * 0.5f, rr.y + 5f, 14f, 14f);
             if (row.target != null && row.target.kind == NavTargetKind.Hive)
             {
                 var sprite = HiveSprite();
