@@ -281,7 +281,7 @@ namespace EveNavD.Core
             {
                 float dx = i % 32 - 15.5f, dy = i / 32 - 15.5f;
                 int sx = Mathf.RoundToInt(15.5f + (dx - dy) * 0.7071f), sy = Mathf.RoundToInt(15.5f + (dx + dy) * 0.7071f);
-                px[i] = sx >= 0 && sx < 32 && sy >= 0 && sy < 32 ? srcPx[sy * 32 + sx] : srcPx[0];
+                if (sx >= 0 && sx < 32 && sy >= 0 && sy < 32) px[i] = srcPx[sy * 32 + sx];
             }
             t.SetPixels(px);
             t.Apply();
