@@ -309,7 +309,7 @@ namespace EveNavD.Overview
             for (var h = sector.dfHives[star.index]; h != null; h = h.nextSibling)
             {
                 if (h.starData != star) continue;
-                if (h.hiveAstroId <= 0 || h.isEmpty || h.isPreview || !h.hasAnyStructureOrUnit) continue;
+                if (h.hiveAstroId <= 0 || IsInactive(h)) continue;
                 Add(NavTarget.FromHive(h), "▲");
             }
         }
@@ -331,9 +331,18 @@ namespace EveNavD.Overview
             for (var h = sec.dfHives[star.index]; h != null; h = h.nextSibling)
             {
                 if (h.starData != star) continue;
-                sig = sig * 31 + (h.isEmpty || h.isPreview || !h.hasAnyStructureOrUnit ? -h.hiveAstroId : h.hiveAstroId);
+                sig = sig * 31 + (IsInactive(h) ? -h.hiveAstroId : h.hiveAstroId);
             }
             return sig;
+        }
+
+        /// <summary>
+        /// Empty, a preview, or without structure or unit: the rows skip such a hive and the
+        /// signature negates its id.
+        /// </summary>
+        private static bool IsInactive(EnemyDFHiveSystem h)
+        {
+            return h.isEmpty || h.isPreview || !h.hasAnyStructureOrUnit;
         }
 
         /// <summary>
